@@ -1,0 +1,10 @@
+using QuickScene;
+
+namespace QuickScene
+{
+    public class SceneShortcut
+    {
+        public string SceneName;
+        public string DisplayName;
+    }
+}
