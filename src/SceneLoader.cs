@@ -530,11 +530,5 @@ namespace QuickScene
             return AssetBundle
                 .LoadFromStream(s);
         }
-
-        public class SceneShortcut
-        {
-            public string SceneName;
-            public string DisplayName;
-        }
     }
 }

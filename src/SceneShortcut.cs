@@ -1,5 +1,3 @@
-using QuickScene;
-
 namespace QuickScene
 {
     public class SceneShortcut
