@@ -45,12 +45,12 @@ namespace QuickSceneFunctions
             GUILayout.Space(10);
 
             // Scene count
-            GUILayout.Label($"Loaded: {Loader.SceneNames.Count}");
+            GUILayout.Label($"Loaded: {Loader.SceneShortcuts.Count}");
 
             // Scroll area
             scrollPos = GUILayout.BeginScrollView(scrollPos);
 
-            foreach (var shortcut in Loader.SceneNames)
+            foreach (var shortcut in Loader.SceneShortcuts)
             {
                 if (GUILayout.Button(shortcut.DisplayName, buttonStyle))
                 {

@@ -22,7 +22,7 @@ namespace QuickScene
 
         public GameObject quickSceneUI;
 
-        public static List<SceneShortcut> SceneNames = new List<SceneShortcut>();
+        public static List<SceneShortcut> SceneShortcuts = new List<SceneShortcut>();
         public static string ConfigFilePath;
 
         public static bool InstantLoadEnabled;
@@ -104,7 +104,7 @@ namespace QuickScene
         {
             try
             {
-                SceneNames.Clear();
+                SceneShortcuts.Clear();
 
                 string[] lines =
                     File.ReadAllLines(SceneFilePath);
@@ -137,7 +137,7 @@ namespace QuickScene
                         display = line;
                     }
 
-                    SceneNames.Add(
+                    SceneShortcuts.Add(
                         new SceneShortcut
                         {
                             SceneName = scene,
@@ -147,10 +147,10 @@ namespace QuickScene
                 }
 
                 Log(
-                    $"Loaded {SceneNames.Count} scene shortcuts."
+                    $"Loaded {SceneShortcuts.Count} scene shortcuts."
                 );
 
-                foreach (var s in SceneNames)
+                foreach (var s in SceneShortcuts)
                 {
                     Log(
                         $"{s.SceneName} => {s.DisplayName}"
