@@ -61,7 +61,7 @@ namespace QuickScene
 
                 ApplyHarmony();
 
-                StartCoroutine(Call());
+                StartCoroutine(MountWhenGameReady());
             }
             catch (Exception e)
             {
@@ -226,7 +226,7 @@ namespace QuickScene
             }
         }
 
-        public IEnumerator Call()
+        public IEnumerator MountWhenGameReady()
         {
             yield return new WaitUntil(() =>
                 FindObjectOfType<ServiceLocator>()
